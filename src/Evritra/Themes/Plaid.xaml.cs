@@ -253,7 +253,6 @@ namespace Evritra.Themes
                 {
                     // create the media element
                     ME = new MediaElement();
-                    ME.MediaEnded += animation_MediaEnded;
 
                     ME.HorizontalAlignment = HorizontalAlignment.Center;
                     // Keeps the aspect ratio and fills the whole area, cropping any overflow.
@@ -331,6 +330,9 @@ namespace Evritra.Themes
 
         public void ThemeShown(object sender, EventArgs e)
         {
+            // The constructor already hooked it, and Shown can come without Hidden: unhook first so
+            // that one display change builds one video.
+            SystemEvents.DisplaySettingsChanged -= new EventHandler(SystemEvents_DisplaySettingsChanged);
             SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
 
             if (animation != null)
