@@ -285,17 +285,17 @@ namespace Evritra.Themes
 
         private void AddFadeOut()
         {
-            DoubleAnimation UseraVideoFadeOut = new DoubleAnimation();
-            UseraVideoFadeOut.From = 1.0;
-            UseraVideoFadeOut.To = 0.0;
+            DoubleAnimation backgroundFadeOut = new DoubleAnimation();
+            backgroundFadeOut.From = 1.0;
+            backgroundFadeOut.To = 0.0;
             // The Image fades from fully opaque to transparent over one second.
-            UseraVideoFadeOut.Duration = new Duration(TimeSpan.FromMilliseconds(1000));
+            backgroundFadeOut.Duration = new Duration(TimeSpan.FromMilliseconds(1000));
             myStoryboard = new Storyboard();
-            myStoryboard.Children.Add(UseraVideoFadeOut);
+            myStoryboard.Children.Add(backgroundFadeOut);
             // The name resolves in the name scope of the element passed to Begin, which is this
             // control, where "background" is declared.
-            Storyboard.SetTargetName(UseraVideoFadeOut, background.Name);
-            Storyboard.SetTargetProperty(UseraVideoFadeOut, new PropertyPath(Image.OpacityProperty));
+            Storyboard.SetTargetName(backgroundFadeOut, background.Name);
+            Storyboard.SetTargetProperty(backgroundFadeOut, new PropertyPath(Image.OpacityProperty));
 
     }
 
