@@ -297,7 +297,7 @@ namespace Evritra.Themes
             Storyboard.SetTargetName(backgroundFadeOut, background.Name);
             Storyboard.SetTargetProperty(backgroundFadeOut, new PropertyPath(Image.OpacityProperty));
 
-    }
+        }
 
         /// <summary>
         /// Stops playback and detaches the element so that a new one can replace it.
